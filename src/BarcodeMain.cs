@@ -76,6 +76,9 @@ namespace Barcode_MadbekotDll
                 if (_printer != "" && _printer != null)
                     pd.PrinterSettings.PrinterName = _printer;
             
+                // Each call prints its own list from the first row, whatever an earlier call left.
+                resultArr.Clear();
+                currInd = 0;
                 for (int i = 0; i < result.Count; i++)
                 {
                     line = result[i];
@@ -146,19 +149,21 @@ namespace Barcode_MadbekotDll
 
         public void DrawString(PrintPageEventArgs eP)
         {
-            Font f = new Font("Arial", 9);
             Color newColor = Color.Black;
 
+            using (Font f = new Font("Arial", 9))
+            using (Font fBar = new Font("IDAutomationC128S", 10, FontStyle.Regular))
+            using (SolidBrush br = new SolidBrush(newColor))
             using (StringFormat sf = new StringFormat())
             {
                 sf.LineAlignment = StringAlignment.Center;
                 sf.Alignment = StringAlignment.Center;
-                eP.Graphics.DrawString(logo, f, new SolidBrush(newColor), eP.MarginBounds.Left + (eP.MarginBounds.Width / 2), 18, sf);
-                eP.Graphics.DrawString(PrtNm, f, new SolidBrush(newColor), eP.MarginBounds.Left + (eP.MarginBounds.Width / 2), 33, sf);
-                eP.Graphics.DrawString(" ₪ "+Mhr, f, new SolidBrush(newColor), eP.MarginBounds.Left + (eP.MarginBounds.Width / 2), 54, sf);
-                eP.Graphics.DrawString(BarKod, new Font("IDAutomationC128S", 10, FontStyle.Regular), new SolidBrush(newColor), eP.MarginBounds.Left + (eP.MarginBounds.Width / 2), 75, sf);
-                eP.Graphics.DrawString(BarKodNm, f, new SolidBrush(newColor), eP.MarginBounds.Left + (eP.MarginBounds.Width / 2), 105, sf);
-                eP.Graphics.DrawString(Makat, f, new SolidBrush(newColor), eP.MarginBounds.Left + (eP.MarginBounds.Width / 2), 123, sf);
+                eP.Graphics.DrawString(logo, f, br, eP.MarginBounds.Left + (eP.MarginBounds.Width / 2), 18, sf);
+                eP.Graphics.DrawString(PrtNm, f, br, eP.MarginBounds.Left + (eP.MarginBounds.Width / 2), 33, sf);
+                eP.Graphics.DrawString(" ₪ "+Mhr, f, br, eP.MarginBounds.Left + (eP.MarginBounds.Width / 2), 54, sf);
+                eP.Graphics.DrawString(BarKod, fBar, br, eP.MarginBounds.Left + (eP.MarginBounds.Width / 2), 75, sf);
+                eP.Graphics.DrawString(BarKodNm, f, br, eP.MarginBounds.Left + (eP.MarginBounds.Width / 2), 105, sf);
+                eP.Graphics.DrawString(Makat, f, br, eP.MarginBounds.Left + (eP.MarginBounds.Width / 2), 123, sf);
             }
             // The page handler decides afterwards whether more pages follow.
             eP.HasMorePages = false;

@@ -54,9 +54,13 @@ public class BarcodeMainTests
         Assert.EndsWith(NL + " Err_L:--after get printer---LabelPrinter" + NL + " printer:LabelPrinter" + NL + " Path:" + missing, res);
 
         string shortRow = WriteList("7290000000011#^#חלב");
-        res = new BarcodeMain().Main(shortRow, "labelp");
+        BarcodeMain main = new BarcodeMain();
+        res = main.Main(shortRow, "labelp");
         Assert.StartsWith("-1;", res);
         Assert.EndsWith(NL + " Err_L:--after list--" + NL + " printer:LabelPrinter" + NL + " Path:" + shortRow, res);
+
+        // The same object prints the next list alone, after a call that failed on a row.
+        Assert.Equal("1", main.Main(WriteList("7290000000012#^#חלב#^#6.90#^#מדבקות#^#1002"), "labelp"));
     }
 
     [Fact]
