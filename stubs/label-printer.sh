@@ -6,7 +6,7 @@ set -e
 pkgs="mono-devel libgdiplus cups printer-driver-cups-pdf"
 dpkg -s $pkgs >/dev/null 2>&1 || { apt-get update; DEBIAN_FRONTEND=noninteractive apt-get install -y $pkgs; }
 sed -i 's|^#* *Out .*|Out /var/spool/cups-pdf/labels|' /etc/cups/cups-pdf.conf
-pgrep -x cupsd >/dev/null || cupsd
-for i in $(seq 30); do lpstat -r >/dev/null 2>&1 && break; sleep 1; done
+# lpstat -r exits 0 either way, so its words tell whether the scheduler answers yet
+for i in $(seq 30); do lpstat -r | grep -q 'is running' && break; pgrep -x cupsd >/dev/null || cupsd; sleep 1; done
 lpadmin -p LabelPrinter -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd
 lpadmin -d LabelPrinter
