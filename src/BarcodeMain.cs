@@ -141,7 +141,7 @@ namespace Barcode_MadbekotDll
             {
                 // The match is a case-insensitive substring test, and the last matching installed
                 // printer wins. An empty name matches every printer.
-                if (printcol.ToString().ToUpper().IndexOf(PrName.ToUpper()) > -1)
+                if (printcol.ToUpper().IndexOf(PrName.ToUpper()) > -1)
                     Res = printcol;
             }
             return Res;
