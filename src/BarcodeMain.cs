@@ -149,11 +149,9 @@ namespace Barcode_MadbekotDll
 
         public void DrawString(PrintPageEventArgs eP)
         {
-            Color newColor = Color.Black;
-
             using (Font f = new Font("Arial", 9))
             using (Font fBar = new Font("IDAutomationC128S", 10, FontStyle.Regular))
-            using (SolidBrush br = new SolidBrush(newColor))
+            using (SolidBrush br = new SolidBrush(Color.Black))
             using (StringFormat sf = new StringFormat())
             {
                 sf.LineAlignment = StringAlignment.Center;
