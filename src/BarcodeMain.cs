@@ -20,7 +20,6 @@ namespace Barcode_MadbekotDll
         public StreamReader streamToPrint;
         public FontEncoder Encode = new FontEncoder();
         
-        string line;
         private int currInd = 0;
         private string BarKod;
         private string BarKodNm;
@@ -81,11 +80,10 @@ namespace Barcode_MadbekotDll
                 currInd = 0;
                 for (int i = 0; i < result.Count; i++)
                 {
-                    line = result[i];
                     // Each row needs at least five "#^#"-separated fields: barcode, name, price,
                     // logo, item code. A short or blank line throws inside printing, and Main
                     // reports it as an error.
-                    resultArr.Add(line.Split(new string[] { "#^#" }, StringSplitOptions.None).ToList());
+                    resultArr.Add(result[i].Split(new string[] { "#^#" }, StringSplitOptions.None).ToList());
                 }
 
                 _step = "--after list--";
